@@ -1,0 +1,9 @@
+namespace LorvaNix.DiceMatch
+{
+    public enum BonusType
+    {
+        EMPTY,
+        ChangeBonus,
+        RemoveBonus
+    }
+}

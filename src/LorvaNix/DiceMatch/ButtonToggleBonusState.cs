@@ -1,0 +1,10 @@
+namespace LorvaNix.DiceMatch
+{
+    public enum ButtonToggleBonusState
+    {
+        NORMAL,
+        GIFT,
+        AD,
+        OFF
+    }
+}

@@ -1,0 +1,9 @@
+namespace LorvaNix.DiceMatch
+{
+    public enum CellComplexType
+    {
+        EMPTY = 0,
+        SIMPLE,
+        BONUS
+    }
+}

@@ -1,0 +1,12 @@
+namespace LorvaNix
+{
+    public enum GameplayState
+    {
+        Menu,
+        Playing,
+        Paused,
+        WaitingForMoveEnd,
+        WaitingForBonusUsed,
+        GameOver
+    }
+}
