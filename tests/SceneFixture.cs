@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using LorvaNix.DiceMatch;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test gets its own PlayerPrefs file, so that it starts as a first run of the program.
+/// </summary>
+public abstract class SceneFixture : IDisposable
+{
+    protected readonly string prefsFile = Path.Combine(Path.GetTempPath(), "dicematch-" + Guid.NewGuid() + ".txt");
+
+    protected SceneFixture()
+    {
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile);
+        UnityEngine.Random.InitState(7);
+    }
+
+    public void Dispose()
+    {
+        File.Delete(prefsFile);
+    }
+
+    protected static DiceScene StartedGame()
+    {
+        DiceScene scene = DiceScene.Build();
+        Assert.True(scene.Execute("play"));
+        return scene;
+    }
+
+    /// <summary>
+    /// Puts a die straight onto the grid, as a fixture.
+    /// </summary>
+    protected static void Put(DiceScene scene, int x, int y, CellSubType subType)
+    {
+        scene.gamePlay.CreateCell(CellContentHolder.Instance.GenerateParamsSetForNewCell(CellComplexType.SIMPLE, subType), scene.gamePlay.GetCellBGFromPosition(x, y));
+    }
+
+    /// <summary>
+    /// Gives the piece in a slot the two values, as a fixture.
+    /// </summary>
+    protected static void SetPiece(DiceScene scene, int slot, CellSubType first, CellSubType second)
+    {
+        Domino domino = scene.PieceInSlot(slot);
+        domino.cell_1.subType = first;
+        domino.cell_2.subType = second;
+    }
+
+    /// <summary>
+    /// Fills the grid from the top down to row fromY with a pattern where no two neighbours
+    /// match.
+    /// </summary>
+    protected static void FillWithoutMatches(DiceScene scene, int fromY)
+    {
+        for (int y = 5; y >= fromY; y--)
+        {
+            for (int x = 0; x < 6; x++)
+                Put(scene, x, y, (CellSubType)((x + 2 * y) % 4 + 1));
+        }
+    }
+}
