@@ -125,7 +125,7 @@ public class DiceScene
         gamePlay.dominoPrefab.AddComponent<Domino>().rotationCenter = Child(gamePlay.dominoPrefab, "RotationCenter").transform;
 
         root.SetActive(true);
-        UnityHost.RunUntilIdle(MaxSecondsPerCommand);
+        UnityHost.RunUntilIdle(MaxSecondsPerCommand, null);
         return scene;
     }
 
@@ -143,7 +143,7 @@ public class DiceScene
     }
 
     /// <summary>
-    /// Plays one command, then runs frames until nothing moves. Returns false, changing nothing,
+    /// Plays one command in a frame, then runs frames until nothing moves. Returns false, changing nothing,
     /// when the command is mistyped.
     /// </summary>
     public bool Execute(string line)
@@ -158,34 +158,35 @@ public class DiceScene
 
         string command = words.Length == 0 ? "" : words[0];
         int arguments = words.Length - 1;
+        Action input = null;
         if (command == "play" && arguments == 0)
-            GameManager.Instance.PlayGame();
+            input = () => GameManager.Instance.PlayGame();
         else if (command == "rotate" && arguments == 1)
-            RotatePiece(numbers[1]);
+            input = () => RotatePiece(numbers[1]);
         else if (command == "drag" && arguments == 3)
-            DragPiece(numbers[1], numbers[2], numbers[3]);
+            input = () => DragPiece(numbers[1], numbers[2], numbers[3]);
         else if (command == "tap" && arguments == 2)
-            TapDie(numbers[1], numbers[2]);
+            input = () => TapDie(numbers[1], numbers[2]);
         else if (command == "change" && arguments == 0)
-            gamePlay.ActivateChangeBonus();
+            input = () => gamePlay.ActivateChangeBonus();
         else if (command == "remove" && arguments == 0)
-            gamePlay.ActivateRemoveBonus();
+            input = () => gamePlay.ActivateRemoveBonus();
         else if (command == "pause" && arguments == 0)
-            GameManager.Instance.PauseGame();
+            input = () => GameManager.Instance.PauseGame();
         else if (command == "resume" && arguments == 0)
-            gamePlay.UnPauseGame();
+            input = () => gamePlay.UnPauseGame();
         else if (command == "rate" && arguments == 1 && (words[1] == "Rate" || words[1] == "No" || words[1] == "Later"))
-            RateManager.Instance.ResponseRatePanel(words[1]);
+            input = () => RateManager.Instance.ResponseRatePanel(words[1]);
         else if (command == "leaderboard" && arguments == 0)
-            LeaderBoardManager.Instance.ShowLeaderboardUI();
+            input = () => LeaderBoardManager.Instance.ShowLeaderboardUI();
         else if (command == "achievements" && arguments == 0)
-            LeaderBoardManager.Instance.ShowAchievementsUI();
+            input = () => LeaderBoardManager.Instance.ShowAchievementsUI();
         else if (command == "signout" && arguments == 0)
-            LeaderBoardManager.Instance.SignOut();
+            input = () => LeaderBoardManager.Instance.SignOut();
         else
             return false;
 
-        UnityHost.RunUntilIdle(MaxSecondsPerCommand);
+        UnityHost.RunUntilIdle(MaxSecondsPerCommand, input);
         return true;
     }
 

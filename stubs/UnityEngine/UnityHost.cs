@@ -54,17 +54,19 @@ namespace UnityEngine
             get { return routines.Count > 0 || pendingDestroys.Count > 0; }
         }
 
-        public static void RunUntilIdle(float maxSeconds)
+        // Runs frames until nothing is busy, or for maxSeconds of game time. The player's input,
+        // if any, comes in the first frame, after Start and before Update, as Unity's does.
+        public static void RunUntilIdle(float maxSeconds, Action input)
         {
             float end = Time.time + maxSeconds;
-            do
+            Frame(input);
+            while (Busy && Time.time < end)
             {
-                Frame();
+                Frame(null);
             }
-            while (Busy && Time.time < end);
         }
 
-        public static void Frame()
+        static void Frame(Action input)
         {
             frameCount += 1;
             Time.deltaTime = FrameTime;
@@ -79,6 +81,8 @@ namespace UnityEngine
                     Call(behaviour, "Start");
                 }
             }
+            if (input != null)
+                input();
             foreach (MonoBehaviour behaviour in current)
             {
                 if (Alive(behaviour) && behaviour.started)
@@ -198,9 +202,12 @@ namespace UnityEngine
                 return;
             }
             Component destroyed = (Component)target;
+            MonoBehaviour behaviour = destroyed as MonoBehaviour;
+            // OnDestroy runs while the object still stands.
+            if (behaviour is not null && behaviour.awoken)
+                Call(behaviour, "OnDestroy");
             destroyed.destroyed = true;
             destroyed.gameObject.components.Remove(destroyed);
-            MonoBehaviour behaviour = destroyed as MonoBehaviour;
             if (behaviour is not null)
             {
                 behaviours.Remove(behaviour);

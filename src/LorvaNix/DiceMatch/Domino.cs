@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using UnityEngine;
 
 namespace LorvaNix.DiceMatch
@@ -22,6 +21,7 @@ namespace LorvaNix.DiceMatch
 
         bool pressed;
         bool dragging;
+        bool destroyRequested;
         Vector3 pressPoint;
         Vector3 grabOffset;
         Vector3 slotPosition;
@@ -61,20 +61,19 @@ namespace LorvaNix.DiceMatch
         }
 
         /// <summary>
-        /// Raises OnDestroyed, then destroys the piece, a frame later, so that a caller walking
-        /// the hand does not see it change under it.
+        /// Destroys the piece at the end of the frame, raising OnDestroyed just before, so that a
+        /// caller walking the hand does not see it change under it.
         /// </summary>
         public void DestroyDomino()
         {
-            StartCoroutine(DestroyDominoCoroutine());
+            destroyRequested = true;
+            Destroy(gameObject);
         }
 
-        IEnumerator DestroyDominoCoroutine()
+        void OnDestroy()
         {
-            yield return null;
-            if (OnDestroyed != null)
+            if (destroyRequested && OnDestroyed != null)
                 OnDestroyed(this);
-            Destroy(gameObject);
         }
 
         Vector3 PointerWorldPosition()
