@@ -123,17 +123,10 @@ public class PlayTests : SceneFixture
     public void AFullGridEndsTheGameAndPostsTheScore()
     {
         DiceScene scene = StartedGame();
-        FillWithoutMatches(scene, 1);
-        Put(scene, 2, 0, CellSubType.S3);
-        Put(scene, 3, 0, CellSubType.S4);
-        Put(scene, 4, 0, CellSubType.S1);
-        Put(scene, 5, 0, CellSubType.S2);
+        FillWithoutMatches(scene, (0, 0), (1, 0));
         ScoreManager.Instance.SetScore(70);
-        SetPiece(scene, 0, CellSubType.S1, CellSubType.S2);
-        while (scene.PieceInSlot(0).currentRotation != 0)
-            scene.Execute("rotate 0");
 
-        scene.Execute("drag 0 0 0");
+        PlaceFittingPiece(scene);
 
         Assert.Equal(GameplayState.GameOver, GameManager.Instance.GetCurrentGameState());
         Assert.Equal("ShowGameOver", scene.uiAnimator.lastTrigger);

@@ -60,15 +60,8 @@ public class SaveTests : SceneFixture
     public void AfterAGameOverTheNextStartIsAFreshGame()
     {
         DiceScene first = StartedGame();
-        FillWithoutMatches(first, 1);
-        Put(first, 2, 0, CellSubType.S3);
-        Put(first, 3, 0, CellSubType.S4);
-        Put(first, 4, 0, CellSubType.S1);
-        Put(first, 5, 0, CellSubType.S2);
-        SetPiece(first, 0, CellSubType.S1, CellSubType.S2);
-        while (first.PieceInSlot(0).currentRotation != 0)
-            first.Execute("rotate 0");
-        first.Execute("drag 0 0 0");
+        FillWithoutMatches(first, (0, 0), (1, 0));
+        PlaceFittingPiece(first);
         Assert.Equal(GameplayState.GameOver, GameManager.Instance.GetCurrentGameState());
 
         DiceScene second = StartedGame();

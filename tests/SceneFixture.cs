@@ -49,15 +49,29 @@ public abstract class SceneFixture : IDisposable
     }
 
     /// <summary>
-    /// Fills the grid from the top down to row fromY with a pattern where no two neighbours
-    /// match.
+    /// Fills the grid, but for the cells given, with a pattern where no two neighbours match:
+    /// the value at (x, y) is (x + 2y) mod 4 + 1.
     /// </summary>
-    protected static void FillWithoutMatches(DiceScene scene, int fromY)
+    protected static void FillWithoutMatches(DiceScene scene, params (int x, int y)[] except)
     {
-        for (int y = 5; y >= fromY; y--)
+        for (int y = 0; y < 6; y++)
         {
             for (int x = 0; x < 6; x++)
-                Put(scene, x, y, (CellSubType)((x + 2 * y) % 4 + 1));
+            {
+                if (Array.IndexOf(except, (x, y)) < 0)
+                    Put(scene, x, y, (CellSubType)((x + 2 * y) % 4 + 1));
+            }
         }
+    }
+
+    /// <summary>
+    /// Places a 1-2 piece flat on (0,0) and (1,0), where the pattern fits it without a match.
+    /// </summary>
+    protected static void PlaceFittingPiece(DiceScene scene)
+    {
+        SetPiece(scene, 0, CellSubType.S1, CellSubType.S2);
+        while (scene.PieceInSlot(0).currentRotation != 0)
+            scene.Execute("rotate 0");
+        scene.Execute("drag 0 0 0");
     }
 }
