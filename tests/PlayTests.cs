@@ -35,11 +35,8 @@ public class PlayTests : SceneFixture
         scene.Execute("rotate 0");
         Assert.Equal(rotation, first.currentRotation);
 
-        scene.Execute("rotate 1");
-        while (scene.PieceInSlot(1).currentRotation != 1)
-            scene.Execute("rotate 1");
-        while (scene.PieceInSlot(0).currentRotation != 0)
-            scene.Execute("rotate 0");
+        TurnTo(scene, 1, 1);
+        TurnTo(scene, 0, 0);
 
         // Flat at the bottom row, it rises to the top row; upright, its first die lies below.
         scene.Execute("drag 0 0 0");
@@ -51,8 +48,7 @@ public class PlayTests : SceneFixture
         Assert.Equal("3.....", scene.GridRows()[2]);
         Assert.Equal(3, GameManager.Instance.GetMovesCount());
 
-        while (scene.PieceInSlot(2).currentRotation != 0)
-            scene.Execute("rotate 2");
+        TurnTo(scene, 2, 0);
         scene.Execute("drag 2 4 2");
         Assert.Equal("12..23", scene.GridRows()[0]);
         for (int slot = 0; slot < 3; slot++)
@@ -64,8 +60,7 @@ public class PlayTests : SceneFixture
     {
         DiceScene scene = StartedGame();
         Put(scene, 0, 5, CellSubType.S1);
-        while (scene.PieceInSlot(0).currentRotation != 0)
-            scene.Execute("rotate 0");
+        TurnTo(scene, 0, 0);
 
         scene.Execute("drag 0 0 5");
         Assert.NotNull(scene.PieceInSlot(0));
@@ -84,8 +79,7 @@ public class PlayTests : SceneFixture
         Put(scene, 0, 5, CellSubType.S2);
         Put(scene, 0, 4, CellSubType.S2);
         SetPiece(scene, 0, CellSubType.S2, CellSubType.S5);
-        while (scene.PieceInSlot(0).currentRotation != 0)
-            scene.Execute("rotate 0");
+        TurnTo(scene, 0, 0);
 
         scene.Execute("drag 0 1 0");
 
@@ -105,8 +99,7 @@ public class PlayTests : SceneFixture
         Put(scene, 5, 5, CellSubType.S1);
         Put(scene, 5, 4, CellSubType.S4);
         SetPiece(scene, 0, CellSubType.S5, CellSubType.S2);
-        while (scene.PieceInSlot(0).currentRotation != 3)
-            scene.Execute("rotate 0");
+        TurnTo(scene, 0, 3);
 
         // The 5 lands on (2,5) beside two 5s and becomes a 6 beside two 6s, which become RD,
         // which clears the top row; the dice below rise into it.

@@ -56,8 +56,7 @@ public class RulesTests : SceneFixture
         Put(scene, 3, 4, CellSubType.S4);
         Put(scene, 4, 4, CellSubType.S4);
         SetPiece(scene, 0, CellSubType.S4, CellSubType.S1);
-        while (scene.PieceInSlot(0).currentRotation != 2)
-            scene.Execute("rotate 0");
+        TurnTo(scene, 0, 2);
 
         // Turned twice, the first die lies right of the second. The 4 rises to (5,5) and the 1
         // below the 4 of (4,5), so four 4s meet.
@@ -77,8 +76,7 @@ public class RulesTests : SceneFixture
         Put(scene, 3, 5, CellSubType.RD);
         Put(scene, 3, 4, CellSubType.S2);
         SetPiece(scene, 0, CellSubType.S5, CellSubType.S6);
-        while (scene.PieceInSlot(0).currentRotation != 0)
-            scene.Execute("rotate 0");
+        TurnTo(scene, 0, 0);
 
         scene.Execute("drag 0 4 0");
 

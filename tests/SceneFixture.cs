@@ -65,13 +65,21 @@ public abstract class SceneFixture : IDisposable
     }
 
     /// <summary>
+    /// Taps the piece in a slot until it lies at the rotation.
+    /// </summary>
+    protected static void TurnTo(DiceScene scene, int slot, int rotation)
+    {
+        while (scene.PieceInSlot(slot).currentRotation != rotation)
+            scene.Execute("rotate " + slot);
+    }
+
+    /// <summary>
     /// Places a 1-2 piece flat on (0,0) and (1,0), where the pattern fits it without a match.
     /// </summary>
     protected static void PlaceFittingPiece(DiceScene scene)
     {
         SetPiece(scene, 0, CellSubType.S1, CellSubType.S2);
-        while (scene.PieceInSlot(0).currentRotation != 0)
-            scene.Execute("rotate 0");
+        TurnTo(scene, 0, 0);
         scene.Execute("drag 0 0 0");
     }
 }
