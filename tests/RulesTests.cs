@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using LorvaNix;
 using LorvaNix.DiceMatch;
 using UnityEngine;
@@ -93,11 +95,13 @@ public class RulesTests : SceneFixture
         PlaceFittingPiece(open);
         Assert.Equal(GameplayState.Playing, GameManager.Instance.GetCurrentGameState());
 
-        PlayerPrefs.DeleteAll();
+        string apartPrefs = prefsFile + ".apart";
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", apartPrefs);
         DiceScene apart = StartedGame();
         FillWithoutMatches(apart, (0, 0), (1, 0), (3, 0), (5, 0));
         PlaceFittingPiece(apart);
         Assert.Equal(GameplayState.GameOver, GameManager.Instance.GetCurrentGameState());
+        File.Delete(apartPrefs);
     }
 
     [Fact]

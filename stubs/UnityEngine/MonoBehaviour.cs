@@ -15,11 +15,11 @@ namespace UnityEngine
             UnityHost.StartCoroutine(this, routine);
         }
 
-        // Stops only coroutines started by this method name; StartCoroutine(IEnumerator) starts
-        // none by name.
+        // As in Unity, this stops only a coroutine started by its method name, and not one that
+        // was started from an IEnumerator; the game starts all of its own that way, so nothing
+        // matches.
         public void StopCoroutine(string methodName)
         {
-            UnityHost.StopCoroutine(this, methodName);
         }
     }
 }

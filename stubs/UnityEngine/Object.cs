@@ -21,11 +21,6 @@ namespace UnityEngine
             return !(a == b);
         }
 
-        public static implicit operator bool(Object o)
-        {
-            return o != null;
-        }
-
         // Copies a prefab's hierarchy; the game instantiates GameObjects only.
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {

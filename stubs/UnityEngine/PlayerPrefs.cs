@@ -73,11 +73,5 @@ namespace UnityEngine
             Values[key] = value;
             Write();
         }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Write();
-        }
     }
 }

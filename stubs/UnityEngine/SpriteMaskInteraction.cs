@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum SpriteMaskInteraction
     {
-        None,
-        VisibleInsideMask,
-        VisibleOutsideMask
+        None
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
 
         // The stand-in has no clock of its own: real time is the simulated time.
         public static float realtimeSinceStartup

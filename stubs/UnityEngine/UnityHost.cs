@@ -18,7 +18,6 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public IEnumerator body;
-            public string methodName;
             public int resumeFrame;
             public float resumeTime;
         }
@@ -69,7 +68,6 @@ namespace UnityEngine
         static void Frame(Action input)
         {
             frameCount += 1;
-            Time.deltaTime = FrameTime;
             Time.time += FrameTime;
 
             MonoBehaviour[] current = behaviours.ToArray();
@@ -158,11 +156,6 @@ namespace UnityEngine
             routine.body = body;
             routines.Add(routine);
             Advance(routine);
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
-        {
-            routines.RemoveAll(r => r.owner == owner && r.methodName == methodName);
         }
 
         // Runs to the next yield: null waits a frame, WaitForSeconds waits that much game time.
