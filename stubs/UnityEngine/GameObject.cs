@@ -1,6 +1,5 @@
 // Stand-in for Unity's engine (not the real engine): a scene object holding components.
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -94,11 +93,7 @@ namespace UnityEngine
         public void SendMessage(string methodName)
         {
             foreach (Component component in components.ToArray())
-            {
-                MethodInfo method = component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (method != null)
-                    method.Invoke(component, null);
-            }
+                UnityHost.Call(component, methodName);
         }
     }
 }

@@ -108,7 +108,7 @@ namespace UnityEngine
             return behaviour != null && behaviour.awoken && behaviour.gameObject.activeInHierarchy;
         }
 
-        static void Call(Component component, string methodName)
+        internal static void Call(Component component, string methodName)
         {
             (Type, string) key = (component.GetType(), methodName);
             MethodInfo method;
