@@ -67,7 +67,7 @@ public class DiceScene
         managers.AddComponent<CurveTweenManager>();
         managers.AddComponent<CurveTweenScaleManager>();
         managers.AddComponent<RateManager>();
-        managers.AddComponent<LeaderBoardManager>();
+        managers.AddComponent<LeaderBoardManager>().leaderBoardIDAndroid = "best_score";
         managers.AddComponent<LinksManager>().rateURL = "https://store.example/dice-match";
         AudioManager audioManager = managers.AddComponent<AudioManager>();
         SetSerialized(audioManager, "audioSource", managers.AddComponent<AudioSource>());

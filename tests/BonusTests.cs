@@ -50,6 +50,7 @@ public class BonusTests : SceneFixture
         Put(scene, 1, 5, CellSubType.S4);
         ScoreManager.Instance.SetScore(120);
         scene.gamePlay.RefreshBonusButtons();
+        int moves = GameManager.Instance.GetMovesCount();
 
         scene.Execute("remove");
         Assert.Equal(GameplayState.WaitingForBonusUsed, GameManager.Instance.GetCurrentGameState());
@@ -57,6 +58,12 @@ public class BonusTests : SceneFixture
         Assert.Equal(GameplayState.Playing, GameManager.Instance.GetCurrentGameState());
         Assert.Equal("24....", scene.GridRows()[0]);
         Assert.Equal(120, ScoreManager.Instance.score);
+        // Cancelling, or pausing while targeting, takes no turn.
+        scene.Execute("remove");
+        scene.Execute("pause");
+        Assert.Equal(GameplayState.Paused, GameManager.Instance.GetCurrentGameState());
+        scene.Execute("resume");
+        Assert.Equal(moves, GameManager.Instance.GetMovesCount());
 
         scene.Execute("remove");
         scene.Execute("tap 0 5");

@@ -123,7 +123,7 @@ public class PlayTests : SceneFixture
 
         Assert.Equal(GameplayState.GameOver, GameManager.Instance.GetCurrentGameState());
         Assert.Equal("ShowGameOver", scene.uiAnimator.lastTrigger);
-        Assert.Equal(new List<long> { 70 }, ((LocalPlatform)UnityEngine.Social.Active).scores["YOUR_LEADERBOARD_ID"]);
+        Assert.Equal(new List<long> { 70 }, ((LocalPlatform)UnityEngine.Social.Active).scores["best_score"]);
     }
 
     [Fact]

@@ -121,7 +121,7 @@ public class RateAndLeaderboardTests : SceneFixture
         string printed = Printed(() => scene.Execute("leaderboard"));
 
         Assert.True(LeaderBoardManager.Instance.Authenticated);
-        Assert.Contains("YOUR_LEADERBOARD_ID: 70, 90", printed);
+        Assert.Contains("best_score: 70, 90", printed);
     }
 
     [Fact]

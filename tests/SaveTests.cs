@@ -57,6 +57,18 @@ public class SaveTests : SceneFixture
     }
 
     [Fact]
+    public void ABonusCellIsSavedAndComesBack()
+    {
+        DiceScene first = StartedGame();
+        first.gamePlay.CreateCell(CellContentHolder.Instance.GenerateParamsSetForNewCell(CellComplexType.BONUS, CellSubType.S3), first.gamePlay.GetCellBGFromPosition(0, 5));
+        GameManager.Instance.SaveGame();
+        Assert.Equal(new string[] { "BS30005" }, PrefsCenter.SaveGameCells);
+
+        DiceScene second = StartedGame();
+        Assert.Equal("3.....", second.GridRows()[0]);
+    }
+
+    [Fact]
     public void AfterAGameOverTheNextStartIsAFreshGame()
     {
         DiceScene first = StartedGame();

@@ -51,7 +51,7 @@ namespace LorvaNix
 
             PlayGamesPlatform.Activate();
 
-            ((PlayGamesPlatform)Social.Active).SetDefaultLeaderboardForUI("YOUR_LEADERBOARD_ID");
+            ((PlayGamesPlatform)Social.Active).SetDefaultLeaderboardForUI(leaderBoardIDAndroid);
 
             // Sign in to Google Play Games
             mAuthenticating = true;
@@ -80,8 +80,8 @@ namespace LorvaNix
             {
                 Social.ReportProgress(achId, 100, (bool success) =>
                 {
+                    if (success) mUnlockedAchievements[achId] = true;
                 });
-                mUnlockedAchievements[achId] = true;
             }
         }
 
@@ -117,7 +117,7 @@ namespace LorvaNix
         public void ShowLeaderboardUI()
         {
             if(Authenticated)Social.ShowLeaderboardUI();
-            else StartCoroutine(DelayedShowLeaderboardUI());
+            else StartCoroutine("DelayedShowLeaderboardUI");
         }
 
         IEnumerator DelayedShowLeaderboardUI()
@@ -146,7 +146,7 @@ namespace LorvaNix
         public void ShowAchievementsUI()
         {
             if (Authenticated) Social.ShowAchievementsUI();
-            else StartCoroutine(DelayedShowAchievementsUI());
+            else StartCoroutine("DelayedShowAchievementsUI");
         }
 
         IEnumerator DelayedShowAchievementsUI()
@@ -200,11 +200,11 @@ namespace LorvaNix
             // scores of 0 or less are never sent.
             if (Authenticated && newScore > mHighestPostedScore)
             {
-                Social.ReportScore(newScore, "YOUR_LEADERBOARD_ID",
+                Social.ReportScore(newScore, leaderBoardIDAndroid,
                     (bool success) =>
                     {
+                        if (success && newScore > mHighestPostedScore) mHighestPostedScore = newScore;
                     });
-                mHighestPostedScore = newScore;
             }
             else
             {

@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine (not the real engine): a script with Awake, Start, Update and
 // coroutines, driven by UnityHost's frame loop.
 using System.Collections;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -15,11 +16,19 @@ namespace UnityEngine
             UnityHost.StartCoroutine(this, routine);
         }
 
-        // As in Unity, this stops only a coroutine started by its method name, and not one that
-        // was started from an IEnumerator; the game starts all of its own that way, so nothing
-        // matches.
+        // Starts this script's coroutine method of that name, handing it value when it takes one.
+        public void StartCoroutine(string methodName, object value = null)
+        {
+            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            object[] arguments = method.GetParameters().Length == 0 ? null : new object[] { value };
+            UnityHost.StartCoroutine(this, (IEnumerator)method.Invoke(this, arguments), methodName);
+        }
+
+        // As in Unity, this stops only the coroutines started by that method name, and not one
+        // that was started from an IEnumerator.
         public void StopCoroutine(string methodName)
         {
+            UnityHost.StopCoroutine(this, methodName);
         }
     }
 }

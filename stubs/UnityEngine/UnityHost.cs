@@ -18,6 +18,7 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public IEnumerator body;
+            public string methodName;
             public int resumeFrame;
             public float resumeTime;
         }
@@ -149,13 +150,19 @@ namespace UnityEngine
             }
         }
 
-        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body)
+        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body, string methodName = null)
         {
             Routine routine = new Routine();
             routine.owner = owner;
             routine.body = body;
+            routine.methodName = methodName;
             routines.Add(routine);
             Advance(routine);
+        }
+
+        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
+        {
+            routines.RemoveAll(r => ReferenceEquals(r.owner, owner) && r.methodName == methodName);
         }
 
         // Runs to the next yield: null waits a frame, WaitForSeconds waits that much game time.

@@ -744,15 +744,13 @@ namespace LorvaNix.DiceMatch
                         break;
 
                     case CellComplexType.SIMPLE:
+                    case CellComplexType.BONUS:
                         Transform _cellBGObj = cellsBG.Find(a => a.GetComponent<CellBG>().lineX == _lineX && a.GetComponent<CellBG>().lineY == _lineY);
                         if (_cellBGObj != null)
                         {
                             CellBG _cellBG = _cellBGObj.GetComponent<CellBG>();
                             CreateCell(_cellParams, _cellBG);
                         }
-                        break;
-
-                    case CellComplexType.BONUS:
                         break;
                 }
             }
@@ -2109,7 +2107,7 @@ namespace LorvaNix.DiceMatch
 
                         ChangeBonusTargetingCompleteState(false);
                         AudioManager.Instance.PlaySound("SkillActivation");
-                        StartCoroutine(RemoveBonusCoroutine());
+                        StartCoroutine("RemoveBonusCoroutine", false);
                     }
                     else
                     {
@@ -2126,7 +2124,7 @@ namespace LorvaNix.DiceMatch
 
                         ChangeBonusTargetingCompleteState(false);
                         AudioManager.Instance.PlaySound("SkillActivation");
-                        StartCoroutine(RemoveBonusCoroutine(isGift: true));
+                        StartCoroutine("RemoveBonusCoroutine", true);
                     }
                     else
                     {
@@ -2154,7 +2152,7 @@ namespace LorvaNix.DiceMatch
                 AudioManager.Instance.PlaySound("Click");
             }
 
-            // Marking targeting as complete releases the wait in RemoveBonusCoroutine.
+            // Marking targeting as complete ends the targeting on every cell.
             ChangeBonusTargetingCompleteState(true);
         }
 
@@ -2169,8 +2167,7 @@ namespace LorvaNix.DiceMatch
                 yield return null;
             }
 
-            // After a cancel the state is no longer WaitingForBonusUsed, so nothing is destroyed
-            // or charged, but NextTurn still runs.
+            // A cancel stops this coroutine by name, so it goes on only once a target is picked.
             if (GameManager.Instance.GetCurrentGameState() == GameplayState.WaitingForBonusUsed)
             {
                 float destroyTime = DestroyCellsActivate();
