@@ -19,7 +19,7 @@ namespace UnityEngine
         // Starts this script's coroutine method of that name, handing it value when it takes one.
         public void StartCoroutine(string methodName, object value = null)
         {
-            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            MethodInfo method = UnityHost.FindMethod(GetType(), methodName);
             object[] arguments = method.GetParameters().Length == 0 ? null : new object[] { value };
             UnityHost.StartCoroutine(this, (IEnumerator)method.Invoke(this, arguments), methodName);
         }

@@ -109,15 +109,22 @@ namespace UnityEngine
             return behaviour != null && behaviour.awoken && behaviour.gameObject.activeInHierarchy;
         }
 
-        internal static void Call(Component component, string methodName)
+        // The script's method of that name, public or not, looked up once a type.
+        internal static MethodInfo FindMethod(Type type, string methodName)
         {
-            (Type, string) key = (component.GetType(), methodName);
+            (Type, string) key = (type, methodName);
             MethodInfo method;
             if (!messages.TryGetValue(key, out method))
             {
-                method = key.Item1.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 messages[key] = method;
             }
+            return method;
+        }
+
+        internal static void Call(Component component, string methodName)
+        {
+            MethodInfo method = FindMethod(component.GetType(), methodName);
             if (method == null)
                 return;
             try
