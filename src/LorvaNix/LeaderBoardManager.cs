@@ -181,16 +181,19 @@ namespace LorvaNix
         {
             if (Authenticated)
             {
-                // Pending steps are cleared after the loop, because changing the dictionary while
-                // enumerating its keys throws.
-                foreach(string achId in mPendingIncrements.Keys)
+                // Pending steps are sent from a copy and cleared first; steps that fail to send are
+                // added back, so they wait for a later call.
+                Dictionary<string, int> sending = new Dictionary<string, int>(mPendingIncrements);
+                mPendingIncrements.Clear();
+                foreach(string achId in sending.Keys)
                 {
-                    ((PlayGamesPlatform)Social.Active).IncrementAchievement(achId, mPendingIncrements[achId], (bool success) =>
+                    int steps = sending[achId];
+                    ((PlayGamesPlatform)Social.Active).IncrementAchievement(achId, steps, (bool success) =>
                     {
+                        if (!success) IncrementAchievement(achId, steps);
                     });                   
                 }
                 // Reached only when signed in. Otherwise the pending steps wait for a later call.
-                mPendingIncrements.Clear();
             }
         }
 
