@@ -184,6 +184,7 @@ namespace LorvaNix
                 // Pending steps are sent from a copy and cleared first; steps that fail to send are
                 // added back, so they wait for a later call.
                 Dictionary<string, int> sending = new Dictionary<string, int>(mPendingIncrements);
+                // Reached only when signed in. Otherwise the pending steps wait for a later call.
                 mPendingIncrements.Clear();
                 foreach(string achId in sending.Keys)
                 {
@@ -193,7 +194,6 @@ namespace LorvaNix
                         if (!success) IncrementAchievement(achId, steps);
                     });                   
                 }
-                // Reached only when signed in. Otherwise the pending steps wait for a later call.
             }
         }
 
