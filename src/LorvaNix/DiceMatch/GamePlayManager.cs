@@ -152,24 +152,23 @@ namespace LorvaNix.DiceMatch
             float baseWidth = width;
 
             float gamefieldRelativeHeight = height * maxGamefieldHeight;
-            // Despite its name, this is a world width: the gamefield's width-to-height ratio times
-            // the height it may take.
-            float newScreenRatio = (numberOfColumns + minimalGap) / (numberOfVisibleRows + minimalGap) * gamefieldRelativeHeight;
+            // The gamefield's width-to-height ratio times the height it may take.
+            float gamefieldRelativeWidth = (numberOfColumns + minimalGap) / (numberOfVisibleRows + minimalGap) * gamefieldRelativeHeight;
 
             // Width becomes the smaller of the camera width and the width the gamefield needs; the
             // else branch leaves it equal to the camera width. Example with orthographicSize 5, a
             // 6 by 6 grid and a gap of 0.2: height is 10 and the gamefield needs 6 by 6. A camera
             // 5.6 wide keeps 5.6, and one 8 wide gets 6. Height always stays the full camera
             // height.
-            if (width >= newScreenRatio)
+            if (width >= gamefieldRelativeWidth)
             {
                 height = baseHeight;
-                width = newScreenRatio;
+                width = gamefieldRelativeWidth;
             }
             else
             {
-                float scaleFactor = width / newScreenRatio;
-                width = newScreenRatio * scaleFactor;
+                float scaleFactor = width / gamefieldRelativeWidth;
+                width = gamefieldRelativeWidth * scaleFactor;
                 height = baseHeight;
             }
 
