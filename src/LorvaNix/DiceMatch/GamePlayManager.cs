@@ -1412,7 +1412,6 @@ namespace LorvaNix.DiceMatch
                     checkGamefield[c.lineX, c.lineY] = c;
                 }
 
-                CellBGGroupComparator comparator = CellBGGroupComparator.GetInstance();
                 CellBGGroupComparator.GetInstance().Reset();
                 MatchManager.Instance.Reset();
 
