@@ -149,7 +149,6 @@ namespace LorvaNix.DiceMatch
 
             //get visible area height & width
             float baseHeight = height;
-            float baseWidth = width;
 
             float gamefieldRelativeHeight = height * maxGamefieldHeight;
             // The gamefield's width-to-height ratio times the height it may take.
